@@ -58,11 +58,10 @@ public class BoardMovement : MonoBehaviour
     }
 
     void calcPos(){
-        // Centres the row: with count 2 and radius 1.6, slots land at -1.6, 1.6 and 4.8 after the
-        // +radius offset.
+        // Centres the row: with count 2 and radius 1.6, slots land at -3.2, 0 and 3.2.
         float startx = -count * radius;
         for (int i = 0; i<=count;i++){
-            cardsPos[i] = new Vector3(startx+radius, 0, 0);
+            cardsPos[i] = new Vector3(startx, 0, 0);
             startx = startx + 2*radius;
         }
         for (int i = count+1; i<10;i++){
@@ -85,6 +84,8 @@ public class BoardMovement : MonoBehaviour
             percent += Time.deltaTime/moveTime;
             yield return new WaitForEndOfFrame();
         }
+        // The loop exits before applying its final step, so this snaps to the exact slots.
+        for (int i = 0; i<=count; i++) cards[i].transform.localPosition = cardsPos[i];
     }
 
     public void DmgAllCards(int dmg){
