@@ -251,7 +251,8 @@ public class RoundControl : MonoBehaviour
         }
         for(int i = 0; i < 7; i++)
         {
-            int tempi = i;
+            // Each card played shifts the rest of the hand down one place.
+            int tempi = i - count;
             //If (container exists by storing the card) and mana is enough to summon and the size of board is smaller than 6 
             if(tempi < playerScript.inHand.Count && 
                playerScript.mana - playerScript.inHand[tempi].GetComponent<CardStatus>().MANA >= 0 &&
