@@ -255,6 +255,7 @@ public class Card : MonoBehaviour
         selected = false;
         player.GetComponent<Player>().ChangeMana(-mana);
         player.GetComponent<Player>().inHand.Remove(gameObject);
+        player.GetComponent<Player>().handCards-=1;
         if (isMana){
             // A mana card pays its cost, grants one mana and is destroyed instead of being placed.
             player.GetComponent<Player>().ChangeMana(1);
@@ -266,7 +267,6 @@ public class Card : MonoBehaviour
         // The resting rotation is re-recorded so later SmoothRotate calls return to the board
         // facing.
         initialRot = transform.rotation;
-        player.GetComponent<Player>().handCards-=1;
         animator.SetBool("OnBoard", true);
         if (type=="medic"){
             // Medics get an action on the turn they are played.
