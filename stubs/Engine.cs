@@ -226,7 +226,7 @@ namespace UnityEngine
         internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
         internal static int frameCount;
         internal static string sceneToLoad;
-        public static string sceneName = "";
+        internal static string sceneName = "";
         /// <summary>Builds the named scene's objects; the host registers it.</summary>
         public static Action<string> BuildScene;
 

@@ -81,7 +81,6 @@ namespace UnityEngine
     {
         Dictionary<string, bool> bools = new Dictionary<string, bool>();
         public void SetBool(string name, bool value) => bools[name] = value;
-        public bool GetBool(string name) => bools.TryGetValue(name, out var value) && value;
 
         internal override Component Copy()
         {
