@@ -139,23 +139,25 @@ public class BattleTests
     }
 
     [Fact]
-    public void TheMedicHealsAFriendlyCardUpToItsMax()
+    public void TheMedicHealsAFriendlyCardOnTheTurnItIsPlayedUpToItsMax()
     {
         var host = Battle("Battle", new[] { (Guard, 1), (Medic, 1) }, new[] { (Soldier, 9) });
-        host.players[0].mana = 9;
         Play(host, 0, "Guard");
-        Play(host, 0, "Medic");
-        Attack(host, "b1.1", "b1.0");
-        Assert.Equal(6, Hp(host, 0, 0));
         Turn(host);
         Play(host, 1, "Soldier");
         Turn(host);
         Turn(host);
         Attack(host, "b2.0", "b1.0");
-        Assert.Equal(6 - 2, Hp(host, 0, 0));
+        var hp = new[] { Hp(host, 0, 0), 0, 0 };
+        Turn(host);
+        Play(host, 0, "Medic");
+        Attack(host, "b1.1", "b1.0");
+        hp[1] = Hp(host, 0, 0);
+        Turn(host);
         Turn(host);
         Attack(host, "b1.1", "b1.0");
-        Assert.Equal(6, Hp(host, 0, 0));
+        hp[2] = Hp(host, 0, 0);
+        Assert.Equal(new[] { 6 - 2, 6, 6 }, hp);
     }
 
     [Fact]
@@ -168,10 +170,13 @@ public class BattleTests
         Play(host, 1, "Soldier");
         Play(host, 1, "Guard");
         Turn(host);
+        // The sniper stays selected while its targets are refused.
         Attack(host, "b1.0", "b2.0");
-        Attack(host, "b1.0", "hero2");
+        host.Run("click hero2");
+        host.Run("wait 3");
         Assert.Equal(new[] { 2, 50 }, new[] { Hp(host, 1, 0), host.players[1].playerhp });
-        Attack(host, "b1.0", "b2.1");
+        host.Run("click b2.1");
+        host.Run("wait 3");
         Turn(host);
         Turn(host);
         Attack(host, "b1.0", "b2.1");
