@@ -73,7 +73,8 @@ public class BattleTests
         Play(host, 0, "Soldier");
         host.Run("wait 1");
         Assert.Equal(new[] { 2, 2 }, new[] { host.boards[0].count + 1, host.players[0].inHand.Count });
-        Assert.Equal(new[] { -1.6f, 1.6f }, host.boards[0].cards.Take(2).Select(c => c.transform.localPosition.x), new Tolerance());
+        Assert.Equal(-1.6f, Slot(host, 0, 0).transform.localPosition.x, 0.01f);
+        Assert.Equal(1.6f, Slot(host, 0, 1).transform.localPosition.x, 0.01f);
     }
 
     [Fact]
@@ -229,11 +230,5 @@ public class BattleTests
             Assert.Equal(reward.ToString(), File.ReadAllText("C:/Users/DevUser/Card_DQN/reward.txt").Trim());
             Assert.StartsWith("[StartMenu]", host.Run("press EndGame"));
         }
-    }
-
-    class Tolerance : System.Collections.Generic.IEqualityComparer<float>
-    {
-        public bool Equals(float a, float b) => System.Math.Abs(a - b) < 0.01f;
-        public int GetHashCode(float f) => 0;
     }
 }
