@@ -310,7 +310,7 @@ public class RoundControl : MonoBehaviour
         {
             if (activePlayer == player1)
             {
-                int rand = UnityEngine.Random.Range(0, P1cards.Count - 1);
+                int rand = UnityEngine.Random.Range(0, P1cards.Count);
                 if (P1cards[rand] != null)
                 {
                     activePlayer.GetComponent<Player>().InstantiateCard(P1cards[rand]);
@@ -319,7 +319,7 @@ public class RoundControl : MonoBehaviour
             }
             else
             {
-                int rand = UnityEngine.Random.Range(0, P2cards.Count - 1);
+                int rand = UnityEngine.Random.Range(0, P2cards.Count);
                 if (P2cards[rand] != null)
                 {
                     activePlayer.GetComponent<Player>().InstantiateCard(P2cards[rand]);

@@ -114,6 +114,14 @@ public class BattleTests
         Assert.Equal(7, player.inHand.Count);
     }
 
+    // The deck's last entry (a medic after four soldiers) can be dealt while others remain.
+    [Fact]
+    public void TheDealCanDrawTheDecksLastCard()
+    {
+        var deck = new[] { (Soldier, 4), (Medic, 1) };
+        Assert.Contains(Enumerable.Range(0, 8), game => Battle("Battle", deck, deck).players.Any(p => p.inHand.Any(c => c.name.StartsWith("Medic"))));
+    }
+
     // The attacker's HP, the target's HP and the tally of damage that player 1 dealt.
     [Theory]
     [InlineData(Guard, Soldier, 6 - 2, 2 - 1, 1)]
