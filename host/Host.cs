@@ -2,7 +2,6 @@
 // SinglePlayer and UI in code (there are no scene files), sets their serialized fields as the inspector
 // would, runs the frames, feeds the mouse, keys and UI buttons from typed commands and prints the screen.
 using System;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
@@ -152,8 +151,6 @@ public class Host
 
     void BuildBattle(bool twoPlayers)
     {
-        // RoundControl.GameOver writes C:/Users/DevUser/Card_DQN/reward.txt, here relative to the working folder.
-        Directory.CreateDirectory("C:/Users/DevUser/Card_DQN");
         round = new GameObject("RoundControl").AddComponent<RoundControl>();
         round.isDoublePlayer = twoPlayers;
         var prefabs = new GameObject("Prefabs");

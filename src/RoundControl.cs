@@ -348,7 +348,7 @@ public class RoundControl : MonoBehaviour
 
     public void GameOver(GameObject loser)
     {
-        
+        Directory.CreateDirectory("C:/Users/DevUser/Card_DQN");
         GameObject winner;
         // Any loser other than player1 counts as a player 1 win. The reward is written from player
         // 2's side: -100 if player 1 wins, 100 if player 2 wins. StreamWriter overwrites the file,

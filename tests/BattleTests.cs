@@ -227,6 +227,8 @@ public class BattleTests
     [Fact]
     public void AHeroAtZeroEndsTheGameAndWritesTheReward()
     {
+        // A working folder without the reward's folder.
+        Directory.SetCurrentDirectory(Directory.CreateTempSubdirectory().FullName);
         foreach (var (loser, winner, reward) in new[] { (1, "Player 1", -100), (0, "Player 2", 100) })
         {
             var host = Facing(Soldier, Soldier);
