@@ -26,6 +26,7 @@ public class BoardMovement : MonoBehaviour
     [SerializeField]
     public int count = -1;
     private float moveTime = 0.1f;
+    private Coroutine moving;
     public int MaxDepth{ get {return maxDepth;}}
 
     public void AddCard(GameObject card){
@@ -37,7 +38,9 @@ public class BoardMovement : MonoBehaviour
         cards[count].transform.parent = Board;
         cards[count].GetComponent<CardStatus>().cardId = count;
         cards[count].transform.localPosition = cardsPos[count];
-        StartCoroutine(MoveCards());
+        // A move still running would go on from its old start positions, so the new one replaces it.
+        if (moving != null) StopCoroutine(moving);
+        moving = StartCoroutine(MoveCards());
         FindMaxDepth();
     }
 
@@ -53,7 +56,8 @@ public class BoardMovement : MonoBehaviour
         cards[count] = null;
         count -=1;
         calcPos();
-        StartCoroutine(MoveCards());
+        if (moving != null) StopCoroutine(moving);
+        moving = StartCoroutine(MoveCards());
         FindMaxDepth();
     }
 

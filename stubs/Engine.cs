@@ -153,6 +153,8 @@ namespace UnityEngine
             return c;
         }
 
+        public void StopCoroutine(Coroutine routine) => routine.done = true;
+
         internal void Call(string method)
         {
             try

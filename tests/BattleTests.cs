@@ -71,6 +71,8 @@ public class BattleTests
         var host = Battle("Battle", new[] { (Soldier, 9) }, new[] { (Soldier, 9) });
         Assert.Contains("UI: Player 1, Mana 2", Play(host, 0, "Soldier"));
         Play(host, 0, "Soldier");
+        // A card played while the board still moves is placed in its slot at once.
+        Assert.Equal(1.6f, Slot(host, 0, 1).transform.localPosition.x, 0.01f);
         host.Run("wait 1");
         Assert.Equal(new[] { 2, 2 }, new[] { host.boards[0].count + 1, host.players[0].inHand.Count });
         Assert.Equal(-1.6f, Slot(host, 0, 0).transform.localPosition.x, 0.01f);
