@@ -233,32 +233,31 @@ public class RoundControl : MonoBehaviour
         int count = 0;
         //summon random card
         Player playerScript;
-        GameObject board, boardo, playerObj;
+        GameObject board, enemyBoard, enemyPlayerObj;
         if (activeplayer == 0)
         {
             playerScript = player1.GetComponent<Player>();
             board = board1;
-            boardo = board2;
-            // playerObj is the opposing hero and boardo is the opposing board.
-            playerObj = player2Obj;
+            enemyBoard = board2;
+            enemyPlayerObj = player2Obj;
         }
         else
         {
             playerScript = player2.GetComponent<Player>();
             board = board2;
-            boardo = board1;
-            playerObj = player1Obj;
+            enemyBoard = board1;
+            enemyPlayerObj = player1Obj;
         }
         for(int i = 0; i < 7; i++)
         {
             // Each card played shifts the rest of the hand down one place.
-            int tempi = i - count;
+            int handIndex = i - count;
             //If (container exists by storing the card) and mana is enough to summon and the size of board is smaller than 6 
-            if(tempi < playerScript.inHand.Count && 
-               playerScript.mana - playerScript.inHand[tempi].GetComponent<CardStatus>().MANA >= 0 &&
+            if(handIndex < playerScript.inHand.Count && 
+               playerScript.mana - playerScript.inHand[handIndex].GetComponent<CardStatus>().MANA >= 0 &&
                board.GetComponent<BoardMovement>().count < 6)
             {
-                playerScript.inHand[tempi].GetComponent<Card>().ToBoard();
+                playerScript.inHand[handIndex].GetComponent<Card>().ToBoard();
                 count++;
                 yield return new WaitForSeconds(0.5f);
             }
@@ -280,9 +279,9 @@ public class RoundControl : MonoBehaviour
             {
                 if (board.GetComponent<BoardMovement>().cards[a] != null &&
                        board.GetComponent<BoardMovement>().cards[a].GetComponent<Card>().actions > 0 &&
-                       board.GetComponent<BoardMovement>().cards[a].GetComponent<Card>().Attackable(playerObj.transform))
+                       board.GetComponent<BoardMovement>().cards[a].GetComponent<Card>().Attackable(enemyPlayerObj.transform))
                 {
-                    board.GetComponent<BoardMovement>().cards[a].GetComponent<Card>().StartAttack(playerObj.transform);
+                    board.GetComponent<BoardMovement>().cards[a].GetComponent<Card>().StartAttack(enemyPlayerObj.transform);
                     count++;
 
                     yield return new WaitForSeconds(1f);
@@ -291,11 +290,11 @@ public class RoundControl : MonoBehaviour
             }
 
             //if card is present and has action available and lists are valid
-            else if (board.GetComponent<BoardMovement>().cards[a] != null && boardo.GetComponent<BoardMovement>().cards[j] != null &&
+            else if (board.GetComponent<BoardMovement>().cards[a] != null && enemyBoard.GetComponent<BoardMovement>().cards[j] != null &&
                 board.GetComponent<BoardMovement>().cards[a].GetComponent<Card>().actions > 0 &&
-                board.GetComponent<BoardMovement>().cards[a].GetComponent<Card>().Attackable(boardo.GetComponent<BoardMovement>().cards[j].transform))
+                board.GetComponent<BoardMovement>().cards[a].GetComponent<Card>().Attackable(enemyBoard.GetComponent<BoardMovement>().cards[j].transform))
             {
-                board.GetComponent<BoardMovement>().cards[a].GetComponent<Card>().StartAttack(boardo.GetComponent<BoardMovement>().cards[j].transform);
+                board.GetComponent<BoardMovement>().cards[a].GetComponent<Card>().StartAttack(enemyBoard.GetComponent<BoardMovement>().cards[j].transform);
                 count++;
 
                 yield return new WaitForSeconds(1f);
