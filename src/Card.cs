@@ -111,12 +111,12 @@ public class Card : MonoBehaviour
         }
         else{ 
             ExitCard();
-            var playMana = player.GetComponent<Player>().mana;
+            var playerMana = player.GetComponent<Player>().mana;
             var mana = GetComponent<CardStatus>().MANA;
             if (Input.GetMouseButtonDown(0) && selected) {
                 // Requires enough mana and a count below 6, which allows at most seven cards on
                 // the board.
-                if (playMana - mana>=0 && boardPos.GetComponent<BoardMovement>().count<6){
+                if (playerMana - mana>=0 && boardPos.GetComponent<BoardMovement>().count<6){
                      ToBoard();
                 }
                 else{
